@@ -55,8 +55,9 @@ namespace KIgHvariBD
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA; g_valueB = valueB;
-            // Only the channel is kept. The earlier channel is not closed here, so calling this
-            // again leaves the old channel to be collected.
+            // Only the channel is kept. The earlier channel, which may be faulted, is aborted first.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             ServiceWrapper<ServiceReference.IKIgHvariWCF> wrapper =
             new ServiceWrapper<ServiceReference.IKIgHvariWCF>(valueA, valueB);
             com = wrapper.Channel;
@@ -75,6 +76,7 @@ namespace KIgHvariBD
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object _rsres;
+            DateTime sent = DateTime.UtcNow;
 
             // FaultException derives from CommunicationException, so its catch must come first.
             // Otherwise server faults would trigger a reconnect instead of being reported.
@@ -94,7 +96,7 @@ namespace KIgHvariBD
             {
                 // Reconnects and retries exactly once. If the retry fails, the exception is not
                 // wrapped and reaches COM as it is. The changes may already have been applied on
-                // the first attempt if only the reply was lost.
+                // the first attempt if the connection dropped after they reached the server.
                 InicializaServer();
                 _rsres = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_rsres == null)
@@ -102,8 +104,13 @@ namespace KIgHvariBD
                 else
                     return _rsres;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // Once the call's time has run out, the changes reached the server and may have
+                // been applied, so they are not sent again. An earlier timeout is a dropped
+                // connection, which is retried.
+                if (DateTime.UtcNow - sent >= ((IContextChannel)com).OperationTimeout)
+                    throw new COMException(e.GetType().FullName + Message);
                 InicializaServer();
                 _rsres = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_rsres == null)
@@ -358,12 +365,11 @@ namespace KIgHvariBD
             }
             catch (TimeoutException e)
             {
-                // A timeout is reported as success (0), with the message in p_txtError and the
-                // number 0 as the output. That is why InicializaServer does not throw when the
-                // login call times out.
+                // A timeout is reported as a failed login (-1), with the message in p_txtError and
+                // the number 0 as the output, so InicializaServer throws it.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return -1;
             }
             catch (Exception e)
             {
@@ -548,12 +554,14 @@ namespace KIgHvariBD
         }
 
         /// <summary>
-        /// Reconnects and retries once after a connection failure or a timeout, so the same SQL can
-        /// run twice if the first attempt reached the server. The input must be an object array; an
-        /// invalid cast is reported as a COMException.
+        /// Reconnects and retries once after a connection failure, so the same SQL can run twice if
+        /// the connection dropped after the first attempt reached the server. A timeout after the
+        /// call's full time is not retried. The input must be an object array; an invalid cast is
+        /// reported as a COMException.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
+            DateTime sent = DateTime.UtcNow;
             try
             {
                 Object[] vArrayStrIn = (Object[])pDataIN;
@@ -579,8 +587,10 @@ namespace KIgHvariBD
 
                 return r_return;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                if (DateTime.UtcNow - sent >= ((IContextChannel)com).OperationTimeout)
+                    throw new COMException(e.GetType().FullName + "  " + Message);
                 InicializaServer();
                 Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
@@ -604,8 +614,8 @@ namespace KIgHvariBD
 
         #region IDisposable Support
         /// <summary>
-        /// A faulted WCF channel cannot be closed cleanly and must be aborted. Close can still
-        /// throw if the channel faults during the close.
+        /// A faulted WCF channel cannot be closed cleanly and must be aborted, as must one that
+        /// faults or times out during the close.
         /// </summary>
         public void Dispose()
         {            
@@ -617,7 +627,18 @@ namespace KIgHvariBD
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
                 }
             }
         }

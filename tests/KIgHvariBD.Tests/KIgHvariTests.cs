@@ -4,9 +4,11 @@ namespace KIgHvariBD.Tests
     using System.IO;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
     using System.Text;
+    using System.Threading;
     using Xunit;
 
     /// <summary>
@@ -47,21 +49,41 @@ namespace KIgHvariBD.Tests
             host = AppServer.AppServer.Start(port, new[] { "customers" });
         }
 
-        /// <summary>What the stand-in printed while the call ran.</summary>
-        static string Arrived(Action call)
+        /// <summary>
+        /// What the stand-in printed while the call ran. With slowServer, the stand-in's first line
+        /// takes two seconds while the channel's call timeout is one second.
+        /// </summary>
+        string Arrived(Action call, bool slowServer = false)
         {
             TextWriter console = Console.Out;
-            StringWriter lines = new StringWriter();
+            StringWriter lines = slowServer ? new SlowWriter() : new StringWriter();
+            if (slowServer)
+                ((IContextChannel)typeof(KIgHvari).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
             Console.SetOut(lines);
             try
             {
                 call();
+                if (slowServer)
+                    Thread.Sleep(3000);
             }
             finally
             {
                 Console.SetOut(console);
             }
             return lines.ToString().Trim();
+        }
+
+        class SlowWriter : StringWriter
+        {
+            bool slept;
+
+            public override void WriteLine(string value)
+            {
+                if (!slept)
+                    Thread.Sleep(2000);
+                slept = true;
+                base.WriteLine(value);
+            }
         }
 
         [Fact]
@@ -77,6 +99,9 @@ namespace KIgHvariBD.Tests
             Assert.Equal("No user given", error);
             Assert.Equal(0, Login("ana"));
             Assert.Equal(new object[] { "ana" }, output);
+            int timedOut = 0;
+            Arrived(() => timedOut = Login("ana"), true);
+            Assert.NotEqual(0, timedOut);
         }
 
         [Fact]
@@ -120,6 +145,8 @@ namespace KIgHvariBD.Tests
             Assert.Equal(0, errors);
             Assert.Equal("AS_Execute(\"customers\", \"update\", \"p\", \"owner\")",
                 Arrived(() => server.AS_Execute("customers", "update", ref parameters, ref owner)));
+            Assert.Equal("AS_ApplyUpdates(\"customers\", \"delta length 3\", 0, \"owner\")", Arrived(() => Assert.Contains("El tiempo de inactividad",
+                Assert.Throws<COMException>(() => server.AS_ApplyUpdates("customers", new byte[] { 1, 2, 3 }, 0, out errors, ref owner)).Message), true));
         }
 
         [Fact]
@@ -172,6 +199,7 @@ namespace KIgHvariBD.Tests
             Login("ana");
             Assert.Equal(0, server.EjecutarSQL(new object[] { "select 1" }, out output, out error));
             Assert.Equal(new object[] { "select 1" }, output);
+            Assert.Equal("EjecutarSQL({\"select 2\"})", Arrived(() => Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "select 2" }, out output, out error)), true));
         }
 
         [Fact]
