@@ -18,7 +18,7 @@ namespace KIgHvariBD
         /// every forwarding call fails with a NullReferenceException, which is rethrown as a
         /// COMException.
         /// </summary>
-        ServiceReference.IKIgHvariWCF com;
+        ServiceReference.IKIgHvariWCF channel;
         /// <summary>
         /// Holds the most recent login input so that InicializaServer can log in again with the
         /// same data after a reconnect.
@@ -56,11 +56,11 @@ namespace KIgHvariBD
         {
             g_valueA = valueA; g_valueB = valueB;
             // Only the channel is kept. The earlier channel, which may be faulted, is aborted first.
-            if (com != null)
-                ((IClientChannel)com).Abort();
+            if (channel != null)
+                ((IClientChannel)channel).Abort();
             ServiceWrapper<ServiceReference.IKIgHvariWCF> wrapper =
             new ServiceWrapper<ServiceReference.IKIgHvariWCF>(valueA, valueB);
-            com = wrapper.Channel;
+            channel = wrapper.Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -82,7 +82,7 @@ namespace KIgHvariBD
             // Otherwise server faults would trigger a reconnect instead of being reported.
             try
             {
-                _rsres = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                _rsres = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_rsres == null)
                     return DBNull.Value;
                 else
@@ -98,7 +98,7 @@ namespace KIgHvariBD
                 // wrapped and reaches COM as it is. The changes may already have been applied on
                 // the first attempt if the connection dropped after they reached the server.
                 InicializaServer();
-                _rsres = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                _rsres = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_rsres == null)
                     return DBNull.Value;
                 else
@@ -109,10 +109,10 @@ namespace KIgHvariBD
                 // Once the call's time has run out, the changes reached the server and may have
                 // been applied, so they are not sent again. An earlier timeout is a dropped
                 // connection, which is retried.
-                if (DateTime.UtcNow - sent >= ((IContextChannel)com).OperationTimeout)
+                if (DateTime.UtcNow - sent >= ((IContextChannel)channel).OperationTimeout)
                     throw new COMException(e.GetType().FullName + Message);
                 InicializaServer();
-                _rsres = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                _rsres = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (_rsres == null)
                     return DBNull.Value;
                 else
@@ -154,7 +154,7 @@ namespace KIgHvariBD
 
             try
             {
-                rst = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParametros, ref OwnerData);
+                rst = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParametros, ref OwnerData);
                 // The caller's Params is reset to an empty string after a successful call, so
                 // values sent back by the service in vParametros are never returned to COM.
                 Params = "";
@@ -167,14 +167,14 @@ namespace KIgHvariBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                rst = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParametros, ref OwnerData);
+                rst = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParametros, ref OwnerData);
                 Params = "";
                 return rst;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                rst = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParametros, ref OwnerData);
+                rst = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref vParametros, ref OwnerData);
                 Params = "";
                 return rst;
             }
@@ -202,7 +202,7 @@ namespace KIgHvariBD
 
             try
             {
-                return com.AS_DataRequest(ProviderName, vArray);
+                return channel.AS_DataRequest(ProviderName, vArray);
             }
             catch (FaultException e)
             {
@@ -213,7 +213,7 @@ namespace KIgHvariBD
                 // Only a dropped connection is retried. A timeout is reported to the caller
                 // through the inactivity message instead.
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, vArray);
+                return channel.AS_DataRequest(ProviderName, vArray);
             }
             catch (TimeoutException e)
             {
@@ -231,7 +231,7 @@ namespace KIgHvariBD
         {
             try
             {
-                return com.AS_GetProviderNames();                
+                return channel.AS_GetProviderNames();                
             }
             catch (FaultException e)
             {
@@ -240,7 +240,7 @@ namespace KIgHvariBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -256,7 +256,7 @@ namespace KIgHvariBD
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -265,7 +265,7 @@ namespace KIgHvariBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -281,7 +281,7 @@ namespace KIgHvariBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -290,7 +290,7 @@ namespace KIgHvariBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return  com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return  channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -309,7 +309,7 @@ namespace KIgHvariBD
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -342,7 +342,7 @@ namespace KIgHvariBD
                 Object[] vDataIN = (Object[])p_data_in;
                 Object[] vDataOUT;
 
-                int r_return = com.ProgramLogin(vDataIN, out vDataOUT, out p_txtError);
+                int r_return = channel.ProgramLogin(vDataIN, out vDataOUT, out p_txtError);
                 p_data_out = vDataOUT;
                 return r_return;
             }
@@ -354,7 +354,7 @@ namespace KIgHvariBD
             {
                 // Both branches throw the same error, so the channel state has no effect on the
                 // result.
-                if (((IClientChannel)com).State != CommunicationState.Opened)
+                if (((IClientChannel)channel).State != CommunicationState.Opened)
                 {                    
                     throw new COMException(e.Message);
                 }
@@ -395,7 +395,7 @@ namespace KIgHvariBD
             try
             {
                 Object[] vDataOUT;
-                int r_Return = com.Generic(vDataIN, out vDataOUT);
+                int r_Return = channel.Generic(vDataIN, out vDataOUT);
                 pDataOUT = vDataOUT;
                 return r_Return;
             }
@@ -424,7 +424,7 @@ namespace KIgHvariBD
 
             try
             {
-                return com.BuscarFechaServidor();                
+                return channel.BuscarFechaServidor();                
             }
             catch (FaultException e)
             {
@@ -448,7 +448,7 @@ namespace KIgHvariBD
         {            
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException e)
             {
@@ -479,7 +479,7 @@ namespace KIgHvariBD
                 Object[] vArray = (Object[])pArrPrograma;
                 Object[] vDataOUT;
 
-                com.BuscarPathProgramaArreglo(vArray,pStParams,pStTipUsua,pStCodUsua,out vDataOUT);
+                channel.BuscarPathProgramaArreglo(vArray,pStParams,pStTipUsua,pStCodUsua,out vDataOUT);
 
                 pDataOUT = vDataOUT;                
             }
@@ -506,7 +506,7 @@ namespace KIgHvariBD
             try
             {
                 Object[] vTables = (Object[])pDataIN;                
-                int r_return = com.GenerarRMT(vTables);
+                int r_return = channel.GenerarRMT(vTables);
                 return r_return;
             }
             catch (FaultException e)
@@ -532,7 +532,7 @@ namespace KIgHvariBD
             try
             {
                 Object[] vTables = (Object[])pDataIN;
-                com.AsignaEmpresa(vTables);
+                channel.AsignaEmpresa(vTables);
                 
             }
             catch (FaultException e)
@@ -567,7 +567,7 @@ namespace KIgHvariBD
                 Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
 
-                int r_return= com.EjecutarSQL(vArrayStrIn,out vArrayStrOut, out pStError);
+                int r_return= channel.EjecutarSQL(vArrayStrIn,out vArrayStrOut, out pStError);
                 pDataOUT = vArrayStrOut;
 
                 return r_return;                
@@ -582,20 +582,20 @@ namespace KIgHvariBD
                 Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
 
-                int r_return = com.EjecutarSQL(vArrayStrIn, out vArrayStrOut, out pStError);
+                int r_return = channel.EjecutarSQL(vArrayStrIn, out vArrayStrOut, out pStError);
                 pDataOUT = vArrayStrOut;
 
                 return r_return;
             }
             catch (TimeoutException e)
             {
-                if (DateTime.UtcNow - sent >= ((IContextChannel)com).OperationTimeout)
+                if (DateTime.UtcNow - sent >= ((IContextChannel)channel).OperationTimeout)
                     throw new COMException(e.GetType().FullName + "  " + Message);
                 InicializaServer();
                 Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
 
-                int r_return = com.EjecutarSQL(vArrayStrIn, out vArrayStrOut, out pStError);
+                int r_return = channel.EjecutarSQL(vArrayStrIn, out vArrayStrOut, out pStError);
                 pDataOUT = vArrayStrOut;
 
                 return r_return;
@@ -619,25 +619,25 @@ namespace KIgHvariBD
         /// </summary>
         public void Dispose()
         {            
-            if (com != null)
+            if (channel != null)
             {
-                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                if (((IClientChannel)channel).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)com).Abort();
+                    ((IClientChannel)channel).Abort();
                 }
                 else
                 {
                     try
                     {
-                        ((IClientChannel)com).Close();
+                        ((IClientChannel)channel).Close();
                     }
                     catch (CommunicationException)
                     {
-                        ((IClientChannel)com).Abort();
+                        ((IClientChannel)channel).Abort();
                     }
                     catch (TimeoutException)
                     {
-                        ((IClientChannel)com).Abort();
+                        ((IClientChannel)channel).Abort();
                     }
                 }
             }

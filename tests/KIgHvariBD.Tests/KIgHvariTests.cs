@@ -58,7 +58,7 @@ namespace KIgHvariBD.Tests
             TextWriter console = Console.Out;
             StringWriter lines = slowServer ? new SlowWriter() : new StringWriter();
             if (slowServer)
-                ((IContextChannel)typeof(KIgHvari).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
+                ((IContextChannel)typeof(KIgHvari).GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
             Console.SetOut(lines);
             try
             {
