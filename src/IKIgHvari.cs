@@ -15,7 +15,7 @@ namespace KIgHvariBD
         /// Must be called before any other member, because it creates the channel that all the
         /// others use.
         /// </summary>
-        void Set_Appserver(String valueA,String valueB);
+        void Set_Appserver(String host,String port);
         /// <summary>
         /// A return value of 0 means success. The same input is reused for automatic re-logins
         /// after a reconnect.

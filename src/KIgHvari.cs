@@ -30,8 +30,8 @@ namespace KIgHvariBD
         /// Holds the two arguments of the last Set_Appserver call so that InicializaServer can
         /// rebuild the channel with the same values.
         /// </summary>
-        String g_valueA;
-        String g_valueB;
+        String g_host;
+        String g_port;
 
         public KIgHvari()
         {
@@ -47,19 +47,19 @@ namespace KIgHvariBD
         {
             // The channel must be replaced before the login, since a faulted WCF channel cannot be
             // reused.
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             if (ProgramLogin(g_data_in,out g_data_out, out g_Txterror) != 0)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String host, String port)
         {
-            g_valueA = valueA; g_valueB = valueB;
+            g_host = host; g_port = port;
             // Only the channel is kept. The earlier channel, which may be faulted, is aborted first.
             if (channel != null)
                 ((IClientChannel)channel).Abort();
             ServiceWrapper<ServiceReference.IKIgHvariWCF> wrapper =
-            new ServiceWrapper<ServiceReference.IKIgHvariWCF>(valueA, valueB);
+            new ServiceWrapper<ServiceReference.IKIgHvariWCF>(host, port);
             channel = wrapper.Channel;
         }
 

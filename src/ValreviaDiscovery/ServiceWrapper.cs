@@ -4,16 +4,16 @@ namespace ValreviaDiscovery
 
     /// <summary>
     /// Opens a channel of the contract T to the application server at
-    /// net.tcp://{valueA}:{valueB}/{T's name}, where valueA is the host and valueB the port.
+    /// net.tcp://{host}:{port}/{T's name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             ObjectArrayKnownType.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
