@@ -25,7 +25,7 @@ namespace KIgHvariBD
         /// </summary>
         Object g_data_in;
         Object g_data_out;
-        String g_Txterror;
+        String g_txtError;
         /// <summary>
         /// Holds the two arguments of the last Set_Appserver call so that InicializaServer can
         /// rebuild the channel with the same values.
@@ -48,8 +48,8 @@ namespace KIgHvariBD
             // The channel must be replaced before the login, since a faulted WCF channel cannot be
             // reused.
             this.Set_Appserver(this.g_host, this.g_port);
-            if (ProgramLogin(g_data_in,out g_data_out, out g_Txterror) != 0)
-                throw new COMException(g_Txterror);
+            if (ProgramLogin(g_data_in,out g_data_out, out g_txtError) != 0)
+                throw new COMException(g_txtError);
         }
 
         public void Set_Appserver(String host, String port)
@@ -75,18 +75,18 @@ namespace KIgHvariBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object _rsres;
+            object result;
             DateTime sent = DateTime.UtcNow;
 
             // FaultException derives from CommunicationException, so its catch must come first.
             // Otherwise server faults would trigger a reconnect instead of being reported.
             try
             {
-                _rsres = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_rsres == null)
+                result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                     return DBNull.Value;
                 else
-                    return _rsres;
+                    return result;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -98,11 +98,11 @@ namespace KIgHvariBD
                 // wrapped and reaches COM as it is. The changes may already have been applied on
                 // the first attempt if the connection dropped after they reached the server.
                 InicializaServer();
-                _rsres = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_rsres == null)
+                result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                     return DBNull.Value;
                 else
-                    return _rsres;
+                    return result;
             }
             catch (TimeoutException e)
             {
@@ -110,13 +110,13 @@ namespace KIgHvariBD
                 // been applied, so they are not sent again. An earlier timeout is a dropped
                 // connection, which is retried.
                 if (DateTime.UtcNow - sent >= ((IContextChannel)channel).OperationTimeout)
-                    throw new COMException(e.GetType().FullName + Message);
+                    throw new COMException(e.GetType().FullName + InactivityMessage);
                 InicializaServer();
-                _rsres = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_rsres == null)
+                result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                     return DBNull.Value;
                 else
-                    return _rsres;
+                    return result;
             }
             catch (Exception e)
             {
@@ -219,7 +219,7 @@ namespace KIgHvariBD
             {
                 // The text is the exception type name followed by the fixed inactivity message,
                 // not the timeout's own message.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -244,7 +244,7 @@ namespace KIgHvariBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -269,7 +269,7 @@ namespace KIgHvariBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -294,7 +294,7 @@ namespace KIgHvariBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -321,7 +321,7 @@ namespace KIgHvariBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -407,11 +407,11 @@ namespace KIgHvariBD
             {
                 // Failures here never trigger a retry. Transport errors are shown to the caller as
                 // the inactivity message.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -432,11 +432,11 @@ namespace KIgHvariBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -456,11 +456,11 @@ namespace KIgHvariBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -489,11 +489,11 @@ namespace KIgHvariBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -515,11 +515,11 @@ namespace KIgHvariBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {                
@@ -541,11 +541,11 @@ namespace KIgHvariBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {                
@@ -590,7 +590,7 @@ namespace KIgHvariBD
             catch (TimeoutException e)
             {
                 if (DateTime.UtcNow - sent >= ((IContextChannel)channel).OperationTimeout)
-                    throw new COMException(e.GetType().FullName + "  " + Message);
+                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
                 InicializaServer();
                 Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
@@ -610,7 +610,7 @@ namespace KIgHvariBD
         /// Fixed user-facing text used in place of the real message when a transport error or
         /// timeout is reported.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region IDisposable Support
         /// <summary>
