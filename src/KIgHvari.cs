@@ -58,9 +58,7 @@ namespace KIgHvariBD
             // Only the channel is kept. The earlier channel, which may be faulted, is aborted first.
             if (channel != null)
                 ((IClientChannel)channel).Abort();
-            ServiceWrapper<ServiceReference.IKIgHvariWCF> wrapper =
-            new ServiceWrapper<ServiceReference.IKIgHvariWCF>(host, port);
-            channel = wrapper.Channel;
+            channel = new ServiceWrapper<ServiceReference.IKIgHvariWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -339,10 +337,9 @@ namespace KIgHvariBD
             try
             {
                 g_data_in = p_data_in;
-                Object[] vDataIN = (Object[])p_data_in;
                 Object[] vDataOUT;
 
-                int r_return = channel.ProgramLogin(vDataIN, out vDataOUT, out p_txtError);
+                int r_return = channel.ProgramLogin((Object[])p_data_in, out vDataOUT, out p_txtError);
                 p_data_out = vDataOUT;
                 return r_return;
             }
@@ -476,10 +473,9 @@ namespace KIgHvariBD
         {
             try
             {
-                Object[] vArray = (Object[])pArrPrograma;
                 Object[] vDataOUT;
 
-                channel.BuscarPathProgramaArreglo(vArray,pStParams,pStTipUsua,pStCodUsua,out vDataOUT);
+                channel.BuscarPathProgramaArreglo((Object[])pArrPrograma,pStParams,pStTipUsua,pStCodUsua,out vDataOUT);
 
                 pDataOUT = vDataOUT;                
             }
@@ -505,9 +501,7 @@ namespace KIgHvariBD
         {
             try
             {
-                Object[] vTables = (Object[])pDataIN;                
-                int r_return = channel.GenerarRMT(vTables);
-                return r_return;
+                return channel.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -531,8 +525,7 @@ namespace KIgHvariBD
         {
             try
             {
-                Object[] vTables = (Object[])pDataIN;
-                channel.AsignaEmpresa(vTables);
+                channel.AsignaEmpresa((Object[])pDataIN);
                 
             }
             catch (FaultException e)
@@ -564,10 +557,9 @@ namespace KIgHvariBD
             DateTime sent = DateTime.UtcNow;
             try
             {
-                Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
 
-                int r_return= channel.EjecutarSQL(vArrayStrIn,out vArrayStrOut, out pStError);
+                int r_return= channel.EjecutarSQL((Object[])pDataIN,out vArrayStrOut, out pStError);
                 pDataOUT = vArrayStrOut;
 
                 return r_return;                
@@ -579,10 +571,9 @@ namespace KIgHvariBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
 
-                int r_return = channel.EjecutarSQL(vArrayStrIn, out vArrayStrOut, out pStError);
+                int r_return = channel.EjecutarSQL((Object[])pDataIN, out vArrayStrOut, out pStError);
                 pDataOUT = vArrayStrOut;
 
                 return r_return;
@@ -592,10 +583,9 @@ namespace KIgHvariBD
                 if (DateTime.UtcNow - sent >= ((IContextChannel)channel).OperationTimeout)
                     throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
                 InicializaServer();
-                Object[] vArrayStrIn = (Object[])pDataIN;
                 Object[] vArrayStrOut;
 
-                int r_return = channel.EjecutarSQL(vArrayStrIn, out vArrayStrOut, out pStError);
+                int r_return = channel.EjecutarSQL((Object[])pDataIN, out vArrayStrOut, out pStError);
                 pDataOUT = vArrayStrOut;
 
                 return r_return;
